@@ -21,6 +21,7 @@ namespace KNmJedesBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmJedesWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmJedesWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmJedesWCF/AS_GetParams", ReplyAction="http://kactus/IKNmJedesWCF/AS_GetParamsResponse")]
