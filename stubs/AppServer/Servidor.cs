@@ -155,8 +155,8 @@ namespace AppServer
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT) {
-            pDataOUT = pArrPrograma.Select(codigo => Leer("select RUTA from PROGRAMAS where CODIGO = ?", new[] {codigo}, 1)
-                                                     .Select(f => ((object[]) f)[0]).DefaultIfEmpty("").First()).ToArray();
+            pDataOUT = pArrPrograma.Select(codigo => Columna(Leer("select RUTA from PROGRAMAS where CODIGO = ?", new[] {codigo}, 1), 0)
+                                                     .DefaultIfEmpty("").First()).ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN) {
