@@ -120,7 +120,7 @@ namespace AppServer
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData) {
-            object primera = Columna(Leer("pragma table_info(" + ProviderName + ")", null, 1), 1)[0];
+            object primera = ((object[]) AS_GetParams(ProviderName, ref OwnerData))[0];
             return Leer("select * from " + ProviderName + " where " + primera + " = ?", new[] {Row}, 1).FirstOrDefault();
         }
 
