@@ -248,12 +248,12 @@ namespace KNmJedesBD
             catch (CommunicationException exception) {
               p_data_out=0; 
               p_txtError=exception.Message; 
-              return 0;    
+              return 1;    
             }
             catch (TimeoutException exception) {
               p_data_out=0; 
               p_txtError=exception.Message; 
-              return 0;    
+              return 1;    
             }
             catch (Exception exception) {
                throw new COMException(exception.Message);

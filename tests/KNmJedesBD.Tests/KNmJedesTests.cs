@@ -39,13 +39,19 @@ namespace KNmJedesBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_DevuelveElUsuario_YUnaClaveErradaDa1ConElTexto() {
+        public void ProgramLogin_DevuelveElUsuario_YUnaClaveErradaOSinConexionDa1ConElTexto() {
             Assert.Equal(new object[] {"ana"}, datos);
             KNmJedes otro = new KNmJedes();
             otro.Set_Appserver("127.0.0.1", puerto);
             Assert.Equal(1, otro.ProgramLogin(new object[] {"ana", "errada"}, out datos, out error));
             Assert.Contains("no valido", error);
             otro.Dispose();
+            TcpListener cortada = new TcpListener(IPAddress.Loopback, 0);
+            cortada.Start();
+            otro.Set_Appserver("127.0.0.1", ((IPEndPoint) cortada.LocalEndpoint).Port.ToString());
+            cortada.AcceptSocket().Close();
+            cortada.Stop();
+            Assert.Equal(1, otro.ProgramLogin(new object[] {"ana", "secreto"}, out datos, out error));
         }
 
         [Fact]
