@@ -20,7 +20,7 @@ namespace KNmJedesBD
         }
 
         private void InicializaServer() {        
-              this.Set_Appserver(g_valueA, g_valueB);
+              this.Set_Appserver(g_servidor, g_puerto);
               if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror)==1) {
                    throw new COMException(g_Txterror);              
               }     
@@ -29,12 +29,12 @@ namespace KNmJedesBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<KNmJedesBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+        private string g_servidor;
+        private string g_puerto;
+        public void Set_Appserver(string pStServidor, string pStPuerto) {
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new ServiceWrapper<KNmJedesBD.ServiceReference.IAppServerService>(pStServidor, pStPuerto).Channel;
         }
 
         #region Servidor de datos Datasnap

@@ -7,13 +7,13 @@ using System.ServiceModel.Description;
 
 namespace KactusDiscovery
 {
-    /* Canal WCF de T al servidor de aplicaciones Kactus: valueA es el host, valueB el puerto TCP. */
+    /* Canal WCF de T al servidor de aplicaciones Kactus: servidor es el host, puerto el puerto TCP. */
     public class ServiceWrapper<T> {
 
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB) {
-            EndpointAddress direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmJedesWCF");
+        public ServiceWrapper(string servidor, string puerto) {
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/KNmJedesWCF");
             ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion);
             TiposConocidos.Aplicar(fabrica.Endpoint);
             Channel = fabrica.CreateChannel();
